@@ -1,0 +1,9 @@
+namespace ZalriLio.SQLQueryKeeper
+{
+    public sealed class DoNothingPasswordPopulator : IPasswordPopulator
+    {
+        public void PopulatePassword(RedgateUIConnectionInfo connectionInfo)
+        {
+        }
+    }
+}
