@@ -2,7 +2,7 @@ namespace ZalriLio.SQLQueryKeeper
 {
     public sealed class DoNothingPasswordPopulator : IPasswordPopulator
     {
-        public void PopulatePassword(RedgateUIConnectionInfo connectionInfo)
+        public void PopulatePassword(ZalrilioUIConnectionInfo connectionInfo)
         {
         }
     }

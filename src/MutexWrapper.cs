@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using log4net;
-using RedGate.SqlPrompt.Core.Logging;
+using ZalriLio.SqlPrompt.Core.Logging;
 
 namespace ZalriLio.SQLQueryKeeper
 {

@@ -16,14 +16,14 @@ namespace ZalriLio.SQLQueryKeeper
         private readonly IDatabaseConnectionCreator _databaseConnectionCreator;
         private readonly IConnectionInfoUtils _uiConnectionInfoUtils;
         private readonly IWindowConnector _windowConnector;
-        private readonly HashSet<RedgateUIConnectionGroupInfo> _failedConnections;
+        private readonly HashSet<ZalrilioUIConnectionGroupInfo> _failedConnections;
 
         /// <summary>
         /// Initializes a new tab connection instance with the provided dependencies
         /// </summary> 
         /// <param name="store">Interface to the settings storage that stores the connection string of the tab being this instance is connecting</param>
         /// <param name="databaseConnectionCreator">Inteface through which we can create a database connection from the connection information</param>
-        /// <param name="uiConnectionInfoUtils">IConnectionInfoUtils used to convert a previously saved connection information string, back into a RedgateUIConnection object</param>
+        /// <param name="uiConnectionInfoUtils">IConnectionInfoUtils used to convert a previously saved connection information string, back into a ZalrilioUIConnection object</param>
         /// <param name="windowConnector">Interface to the VS Code object that gives us a way of connecting SSMS's window object to an open ADO.Net database connection</param>
         public TabConnectionHelper(IDocumentStore store, IDatabaseConnectionCreator databaseConnectionCreator, IConnectionInfoUtils uiConnectionInfoUtils, IWindowConnector windowConnector)
         {
@@ -31,7 +31,7 @@ namespace ZalriLio.SQLQueryKeeper
             _databaseConnectionCreator = databaseConnectionCreator;
             _uiConnectionInfoUtils = uiConnectionInfoUtils;
             _windowConnector = windowConnector;
-            _failedConnections = new HashSet<RedgateUIConnectionGroupInfo>(new UIConnectionGroupInfoComparer());
+            _failedConnections = new HashSet<ZalrilioUIConnectionGroupInfo>(new UIConnectionGroupInfoComparer());
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace ZalriLio.SQLQueryKeeper
         /// <param name="document">The SSMS document representation of the document to restore a database connection to</param>
         /// <param name="maximumNumberOfConnectionsToRestore">The largest number of connections in a group that will be restored</param>
         /// <returns>Whether the tab was reconnected, and an error message if it was not</returns>
-        public (bool success, string errorMessage) TryReconnectTab(long documentId, Document document, int maximumNumberOfConnectionsToRestore)
+        public (bool Success, string Message) TryReconnectTab(long documentId, Document document, int maximumNumberOfConnectionsToRestore)
         {
             var connectionString = _store.GetConnectionString(documentId);
 
@@ -91,7 +91,7 @@ namespace ZalriLio.SQLQueryKeeper
             }
 
             var result = _windowConnector.Connect(document.ActiveWindow, uiConnectionInfo, databaseConnection);
-            if (!result.success)
+            if (!result.Success)
                 _failedConnections.Add(uiConnectionInfo);
 
             return result;

@@ -4,6 +4,7 @@ using System.Linq;
 using log4net;
 using ZalriLio.SQLPrompt.UsageReporting.ErrorReporting;
 using ZalriLio.SQLPrompt.UsageReporting.UsageData;
+using ProductUsage = ZalriLio.SQLPrompt.UsageReporting.UsageData.ProductUsage;
 using ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting;
 using ZalriLio.SqlPrompt.Core.Logging;
 using ZalriLio.SqlPrompt.Metadata.Options;

@@ -1,9 +1,9 @@
-using RedGate.SqlPrompt.Metadata.Options;
-using RedGate.SqlPrompt.Metadata.TabHistory;
-using RedGate.SQLPrompt.CommonUI.Wpf;
-using RedGate.SQLPrompt.UsageReporting.UsageData.FeatureUsage;
-using RedGate.SQLPrompt.UsageReporting.UsageData.ProductUsage;
-using RedGate.SQLPrompt.UsageReporting.UsageData.Reporting;
+using ZalriLio.SqlPrompt.Metadata.Options;
+using ZalriLio.SqlPrompt.Metadata.TabHistory;
+using ZalriLio.SQLPrompt.CommonUI.Wpf;
+using ZalriLio.SQLPrompt.UsageReporting.UsageData.FeatureUsage;
+using ZalriLio.SQLPrompt.UsageReporting.UsageData.ProductUsage;
+using ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting;
 using ZalriLio.SQLQueryKeeper.UI.ViewModels;
 using ZalriLio.SQLQueryKeeper.UI.Views;
 

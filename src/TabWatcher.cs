@@ -11,7 +11,6 @@ using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.TextManager.Interop;
 using Microsoft.Win32;
 using ZalriLio.SqlPrompt.Core.Logging;
-using ZalriLio.SqlPrompt.Dependencies.Connections;
 using ZalriLio.SqlPrompt.Metadata.Options;
 using ZalriLio.SqlPrompt.Metadata.TabHistory;
 using ZalriLio.SQLPrompt.UsageReporting.ErrorReporting;
@@ -465,7 +464,7 @@ namespace ZalriLio.SQLQueryKeeper
         {
           StoreDocument(document, SaveReason.DocumentSaved);
           string name = GetName(document);
-          _store.RenameDocument(_documentIdMap[document].DocumentId, name, document.FullName, isUserChosen: true);
+          _store.RenameDocument(_documentIdMap[document].DocumentId, name, document.FullName, userChosenPath: true);
         }
       });
     }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZalriLio.SqlPrompt.Dependencies.Connections;
 
 namespace ZalriLio.SQLQueryKeeper
 {

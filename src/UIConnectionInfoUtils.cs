@@ -3,7 +3,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using ZalriLio.SqlPrompt.Dependencies.Connections;
 
 namespace ZalriLio.SQLQueryKeeper
 {

@@ -4,12 +4,12 @@ using System.Linq;
 
 namespace ZalriLio.SQLQueryKeeper
 {
-    // can be seamlessly replaced by Microsoft.SqlServer.Management.UI.VSIntegration.Editors.IRedgateUIConnectionInfo
+    // can be seamlessly replaced by Microsoft.SqlServer.Management.UI.VSIntegration.Editors.IZalrilioUIConnectionInfo
     // where this assembly is available
     /// <summary>
     /// Represents an individual connection info
     /// </summary>
-    public sealed class RedgateUIConnectionInfo
+    public sealed class ZalrilioUIConnectionInfo
     {
         private readonly Dictionary<string, string> _advancedOptions = new Dictionary<string, string>();
 
@@ -56,7 +56,7 @@ namespace ZalriLio.SQLQueryKeeper
         public string Password { get; set; }
 
         /// <summary>
-        /// Gets or sets a value indicating whether this <see cref="RedgateUIConnectionInfo"/> is persists the password.
+        /// Gets or sets a value indicating whether this <see cref="ZalrilioUIConnectionInfo"/> is persists the password.
         /// </summary>
         public bool PersistPassword { get; set; }
 
