@@ -75,7 +75,7 @@ namespace ZalriLio.SQLQueryKeeper
             // Initialize the database file
             if(!string.IsNullOrEmpty(_options.DatabaseFilePath))
             {
-                if(!Directory.Exists(folder))
+                if(!Directory.Exists(Path.GetDirectoryName(_options.DatabaseFilePath)))
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(_options.DatabaseFilePath));
                 }
