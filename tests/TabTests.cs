@@ -96,6 +96,8 @@ namespace Tests
                 LeftOpen(rig.Path, "group.sql", "select 3", Stored(Connection("known"), Connection("a"), Connection("b")));
                 LeftOpen(rig.Path, "login.sql", "select 4", Stored(Connection("known", authenticationType: 1)));
                 LeftOpen(rig.Path, "disconnected.sql", "select 5");
+                var reconnected = 0;
+                rig.Watcher.TabReconnected += () => reconnected++;
 
                 rig.Creator.ReloadOpenTabs();
 
@@ -107,6 +109,7 @@ namespace Tests
                     (false, "Skipping connection attempt due to lack of username"),
                     (false, "Skipping connection attempt due to previous failure"),
                 }, rig.WaitForRestore().ConnectionAttempts.Select(attempt => (attempt.IsSuccess, attempt.Message)));
+                Assert.Equal(5, reconnected);
                 var known = rig.Host.Tabs.First();
                 Assert.Equal(("known", System.Data.ConnectionState.Open), (known.Connection.Single().ServerName, known.OpenConnection.State));
                 Assert.All(rig.Host.Tabs.Skip(1), tab => Assert.Null(tab.Connection));
