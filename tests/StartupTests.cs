@@ -71,6 +71,8 @@ namespace Tests
             Assert.False(session.Restored);
             Assert.DoesNotContain(session.Host.Commands.Keys, name => name.StartsWith(SsmsHost.ProgId));
             session.Close();
+            Assert.Equal(0, new[] { "DocumentOpened", "DocumentSaved", "DocumentClosing", "AfterExecute", "WindowActivated", "WindowClosing", "BeforeClosing", "Opened" }
+                .Sum(session.Host.HandlerCount));
             Assert.Equal(1L, Scalar(path, $"SELECT OpenState FROM Document WHERE DocumentId = {id}"));
             Assert.False(options.LastRunWasLicensed);
         }
