@@ -66,9 +66,8 @@ namespace SsmsStandIn
         public IDbConnection GetConnectionFrom(ZalrilioUIConnectionInfo info)
         {
             var state = ConnectionState.Closed;
-            return new ComObject(typeof(IDbConnection), typeof(IDisposable))
+            return new ComObject(typeof(IDbConnection))
                 .Get("State", () => state)
-                .Get("DataSource", () => info.ServerName)
                 .Do("Open", _ => state = _host.KnownServers.Contains(info.ServerName) ? ConnectionState.Open : throw new InvalidOperationException("Cannot reach server " + info.ServerName))
                 .Do("Dispose", _ => state = ConnectionState.Closed)
                 .As<IDbConnection>();

@@ -71,13 +71,13 @@ namespace SsmsStandIn
                 .Get("FullName", () => FullName)
                 .Get("Name", () => Path.GetFileName(FullName))
                 .Get("ProjectItem", () => projectItem.Proxy)
-                .Property("Saved", false)
+                .Get("Saved", () => Saved)
+                .Do("set_Saved", args => Saved = (bool)args[0])
                 .Get("Windows", () => windows.Proxy)
                 .Get("ActiveWindow", () => window.Proxy)
                 .Do("Activate", _ => host.SwitchTo(this))
                 .Do("Close", _ => host.Close(this));
             window.Get("Document", () => document.Proxy).Get("Caption", () => Caption);
-            RealDocument = document;
             Document = document.As<Document>();
             Window = window.As<Window>();
         }
@@ -85,17 +85,12 @@ namespace SsmsStandIn
         public string FullName { get; set; }
         public string Caption { get; set; }
         public string Text { get; set; }
-        public bool Saved
-        {
-            get => (bool)RealDocument["Saved"];
-            set => Document.Saved = value;
-        }
+        public bool Saved { get; set; }
         public bool IsOpen { get; set; } = true;
         public bool UndoCleared { get; private set; }
         public ZalrilioUIConnectionGroupInfo Connection { get; set; }
         public IDbConnection OpenConnection { get; set; }
 
-        private ComObject RealDocument { get; }
         public Document Document { get; }
         public Window Window { get; }
         public IVsTextView TextView { get; }

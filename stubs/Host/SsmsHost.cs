@@ -46,7 +46,7 @@ namespace SsmsStandIn
                 .On("get_CommandEvents", args => (string)args[0] == QueryExecuteGuid && (int)args[1] == QueryExecuteId ? _queryExecuteEvents.Proxy : new ComObject(typeof(CommandEvents)).Proxy)
                 .On("get_WindowEvents", _ => _windowEvents.Proxy)
                 .Get("SolutionEvents", () => _solutionEvents.Proxy);
-            Solution = new ComObject(typeof(Solution)).Property("Saved", false);
+            var solution = new ComObject(typeof(Solution)).Property("Saved", false);
             var vsSolution = new ComObject(typeof(IVsSolution))
                 .On("AdviseSolutionEvents", args =>
                 {
@@ -70,7 +70,7 @@ namespace SsmsStandIn
                 .Get("CommandLineArguments", () => CommandLineArguments)
                 .Get("FileName", () => "")
                 .Get("ActiveDocument", () => ActiveTab?.Document)
-                .Get("Solution", () => Solution.Proxy)
+                .Get("Solution", () => solution.Proxy)
                 .Get("Events", () => events.Proxy)
                 .Get("Commands", () => commands.Proxy)
                 .Get("CommandBars", () => commandBars.Proxy)
@@ -88,7 +88,6 @@ namespace SsmsStandIn
         public string TempFolder { get; }
         public string CommandLineArguments { get; }
         public object ExternalFilesProject { get; }
-        public ComObject Solution { get; }
         public Dictionary<string, ComObject> Commands { get; } = new Dictionary<string, ComObject>();
         public List<ComObject> CommandBars { get; } = new List<ComObject>();
         public List<ComObject> Buttons { get; } = new List<ComObject>();
