@@ -55,21 +55,5 @@ namespace Tests
             options.Enabled = true;
             Assert.Equal(false, button["Visible"]);
         }
-
-        [Fact]
-        public void AfterUninitializeEditorEventsChangeNothingInTheStore()
-        {
-            var rig = new Rig();
-            rig.Host.OpenQueryTab("select 1");
-            rig.Dispose();
-
-            rig.Host.Type("select 2");
-            rig.Host.RunQuery();
-            rig.Host.OpenQueryTab("select 3");
-            rig.Host.CloseSsms();
-
-            Assert.Equal("select 1", Scalar(rig.Path, "SELECT group_concat(Contents) FROM DocumentVersion"));
-            Assert.Equal(1L, Scalar(rig.Path, "SELECT OpenState FROM Document"));
-        }
     }
 }

@@ -25,11 +25,14 @@ namespace Tests
             public string GetEnvironmentName(string server, string database) => "env " + server;
         }
 
-        private static ScriptViewModel Row(string contents, string connectionString, int maximumQuerySize = 1024)
+        private static ScriptViewModel Row(string contents, string connectionString, int maximumQuerySize = 1024, bool closedLongAgo = false)
         {
-            var store = NewStore();
+            var path = NewDatabasePath();
+            var store = NewStore(path);
             var id = store.CreateDocument("q.sql", "/q/q.sql", false, contents);
             store.SaveDocumentVersion(id, SaveReason.QueryExecuted, contents, connectionString);
+            if (closedLongAgo)
+                Scalar(path, "UPDATE Document SET OpenState = 0, LastClosed = 1");
             var options = new TabMagicOptions { MaximumQuerySize = maximumQuerySize };
             return new ScriptViewModel(store.FindDocuments().Single(), null, null, null, null, null, null,
                 new Colorer(), options, new HistoricDateTimeBucketer(DateTime.Now), null);
@@ -63,8 +66,12 @@ namespace Tests
         {
             var row = Row("select 1", null);
             Assert.Equal(("Currently open", "Today"), (row.LastClosed, row.GroupingKey));
-            row.IsOpen = false;
-            Assert.StartsWith("Last closed: ", row.LastClosed);
+
+            // Reopened from the history and closed again: the time shown is the new close, not the stored one.
+            var reopened = Row("select 1", null, closedLongAgo: true);
+            reopened.IsOpen = true;
+            reopened.IsOpen = false;
+            Assert.StartsWith("Last closed: " + DateTime.Today.ToShortDateString(), reopened.LastClosed);
         }
 
         [Theory]

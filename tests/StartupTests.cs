@@ -59,7 +59,7 @@ namespace Tests
         [Fact]
         public void AnUnlicensedRunCreatesTheFileAndRestoresNothing()
         {
-            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "tabs.db");
+            var path = NewDatabasePath();
             var options = new TabMagicOptions { DatabaseFilePath = path };
             new Session(options).Close();
             Assert.True(File.Exists(path));

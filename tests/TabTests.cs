@@ -66,6 +66,10 @@ namespace Tests
         {
             using (var rig = new Rig(configure: options => options.MaximumNumberOfTabsToRestore = 2))
             {
+                var ended = LeftOpen(rig.Path, "ended.sql", "select 0");
+                rig.Creator.MarkTabsToReopenAsClosed();
+                Assert.Equal((0L, 0, 0), (rig.Stored(ended, "OpenState"), rig.Store.GetDocumentsToOpen().Count(), rig.Host.Tabs.Count));
+
                 var first = LeftOpen(rig.Path, "first.sql", "select 1");
                 var second = LeftOpen(rig.Path, "second.sql", "select 2");
                 var third = LeftOpen(rig.Path, "third.sql", "select 3\nfrom t");

@@ -26,7 +26,7 @@ namespace ZalriLio.SQLQueryKeeper.UI.Controls
         {
             var name = Presenter(NameContentProperty);
             DockPanel.SetDock(name, Dock.Top);
-            var itemArea = new DockPanel { Children = { name, Presenter(PreviewContentProperty) } };
+            var itemArea = new DockPanel { Children = { name, Presenter(PreviewContentProperty) }, Visibility = Visibility.Collapsed };
             var placeholder = Presenter(PlaceholderContentProperty);
             Content = new Grid { Children = { placeholder, itemArea } };
             DataContextChanged += (s, e) =>

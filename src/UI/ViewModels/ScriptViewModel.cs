@@ -44,6 +44,7 @@ namespace ZalriLio.SQLQueryKeeper.UI.ViewModels
         public ICommand RemoveCommand { get; private set; }
         public ICommand RemoveOlderCommand { get; private set; }
         public ICommand ToggleStarredCommand { get; }
+        public bool ShowOpenInSSMS => true;
 
         /// <summary>
         /// Each read returns a new command that only switches the name into edit mode; the rename
