@@ -201,7 +201,7 @@ WHERE documentId = @DocumentId";
                     var exists = reader.Read();
                     if (exists)
                     {
-                        var savedContents = reader.GetString(reader.GetOrdinal("Contents"));
+                        var savedContents = reader.GetValue(reader.GetOrdinal("Contents")) != DBNull.Value ? reader.GetString(reader.GetOrdinal("Contents")) : null;
                         var savedConnectionInfoString = reader.GetValue(reader.GetOrdinal("ConnectionInfo")) != DBNull.Value ? reader.GetString(reader.GetOrdinal("ConnectionInfo")) : null;
                         connectionInfoString = connectionInfoString ?? savedConnectionInfoString;
                         if (savedContents != null && savedContents == contents && savedConnectionInfoString == connectionInfoString)
@@ -517,7 +517,7 @@ WHERE ((d.OpenState = 1
             {
                 command.CommandText = "SELECT Contents FROM DocumentVersion WHERE DocumentId = @DocumentId";
                 command.Parameters.Add("@DocumentId", DbType.Int64).Value = documentId;
-                return (string) command.ExecuteScalar();
+                return command.ExecuteScalar() as string;
             }
         }
 

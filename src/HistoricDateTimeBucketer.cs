@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 
 namespace ZalriLio.SQLQueryKeeper
 {
@@ -35,8 +34,8 @@ namespace ZalriLio.SQLQueryKeeper
                 return Yesterday;
             }
 
-            var nowWeek = GetWeekOfYear(_now);
-            var dateWeek = GetWeekOfYear(dateTime);
+            var nowWeek = GetWeekNumber(_now);
+            var dateWeek = GetWeekNumber(dateTime);
 
             if (nowWeek == dateWeek && difference < TimeSpan.FromDays(7))
             {
@@ -66,9 +65,10 @@ namespace ZalriLio.SQLQueryKeeper
             return Older;
         }
 
-        private static int GetWeekOfYear(DateTime date)
+        private static int GetWeekNumber(DateTime date)
         {
-            return CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(date, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
+            // Weeks start on Monday; DateTime.MinValue is a Monday, so the count runs on across years.
+            return (date.Date - DateTime.MinValue).Days / 7;
         }
 
         private static int GetMonthDifference(DateTime date1, DateTime date2)

@@ -21,6 +21,7 @@ namespace ZalriLio.SQLQueryKeeper
                 _mutex.ReleaseMutex();
             }
             catch { }
+            _mutex.Dispose();
         }
 
         public bool IsInstanceRunning(string otherInstanceId)
@@ -39,6 +40,10 @@ namespace ZalriLio.SQLQueryKeeper
             {
                 otherMutex.ReleaseMutex();
                 return false;
+            }
+            finally
+            {
+                otherMutex.Dispose();
             }
         }
     }

@@ -72,6 +72,7 @@ namespace ZalriLio.SQLQueryKeeper
                     // if we don't have a username in Azure or Agent or SQLAuth, there was a transient error that caused us to lose our connection info
                     if (string.IsNullOrEmpty(connectionInfo.UserName) && connectionInfo.AuthenticationType != 0)
                     {
+                        databaseConnection.Dispose();
                         return (false, "Skipping connection attempt due to lack of username");
                     }
                     databaseConnection.Open();

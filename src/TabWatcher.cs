@@ -80,8 +80,10 @@ namespace ZalriLio.SQLQueryKeeper
           if (powerModeChangedEventArgs.Mode == Microsoft.Win32.PowerModes.Resume)
           {
             s_Logger.Info("Attempting to reconnect after power resume");
-            ReconnectTabs((from documentPair in _documentIdMap
-                           select documentPair.Value.DocumentId).ToArray(), int.MaxValue);
+            long[] documentIds;
+            lock (_documentIdMap) documentIds = (from documentPair in _documentIdMap
+                                                 select documentPair.Value.DocumentId).ToArray();
+            ReconnectTabs(documentIds, int.MaxValue);
           }
         }
         catch (Exception exception)
@@ -104,7 +106,8 @@ namespace ZalriLio.SQLQueryKeeper
       List<ConnectionAttemptInfo> list = new List<ConnectionAttemptInfo>();
       try
       {
-        Dictionary<long, Document> documentIdMap = _documentIdMap.ToDictionary((KeyValuePair<Document, TabWatcher.OpenDocument> x) => x.Value.DocumentId, (KeyValuePair<Document, TabWatcher.OpenDocument> x) => x.Key);
+        Dictionary<long, Document> documentIdMap;
+        lock (_documentIdMap) documentIdMap = _documentIdMap.ToDictionary((KeyValuePair<Document, TabWatcher.OpenDocument> x) => x.Value.DocumentId, (KeyValuePair<Document, TabWatcher.OpenDocument> x) => x.Key);
         Stopwatch stopwatch = new Stopwatch();
         long[] array = documentIds;
         foreach (long num in array)
@@ -113,6 +116,7 @@ namespace ZalriLio.SQLQueryKeeper
           {
             bool isSuccess;
             string text;
+            stopwatch.Restart();
             if (!documentIdMap.TryGetValue(num, out var value))
             {
               isSuccess = false;
@@ -120,7 +124,6 @@ namespace ZalriLio.SQLQueryKeeper
             }
             else
             {
-              stopwatch.Restart();
               (bool, string) tuple = _tabConnectionHelper.TryReconnectTab(num, value, maxConnections);
               isSuccess = tuple.Item1;
               text = tuple.Item2;
@@ -270,6 +273,7 @@ namespace ZalriLio.SQLQueryKeeper
           string text = "Failed to rename '" + snapshot.Path + "' to '" + path + "'";
           ErrorReporter.SendErrorWithoutRateLimit(text, exception);
           s_Logger.Error(text, exception);
+          throw;
         }
       }
       try
@@ -370,7 +374,7 @@ namespace ZalriLio.SQLQueryKeeper
                 }
                 _store.MarkDocumentOpen(_documentToBeOpened.DocumentId);
                 OpenDocument value = new OpenDocument(_textViewUtils, _connectionInfoRetriever, _documentToBeOpened.DocumentId, textView, hasProjectOwner);
-                _documentIdMap.Add(document, value);
+                lock (_documentIdMap) _documentIdMap.Add(document, value);
               }
               finally
               {
@@ -391,7 +395,7 @@ namespace ZalriLio.SQLQueryKeeper
                 documentId = _store.CreateDocument(name, document.FullName, isUserChosenPath, text2);
               }
               OpenDocument value2 = new OpenDocument(_textViewUtils, _connectionInfoRetriever, documentId, textView, hasProjectOwner);
-              _documentIdMap.Add(document, value2);
+              lock (_documentIdMap) _documentIdMap.Add(document, value2);
             }
           }
         }
@@ -493,7 +497,7 @@ namespace ZalriLio.SQLQueryKeeper
                 _store.MarkDocumentClosed(_documentIdMap[document].DocumentId);
               }
             }
-            _documentIdMap.Remove(document);
+            lock (_documentIdMap) _documentIdMap.Remove(document);
             s_Logger.Info("Closed document " + document.FullName);
           }
           else
@@ -519,7 +523,7 @@ namespace ZalriLio.SQLQueryKeeper
             if (item.Windows.Count == 0)
             {
               _store.MarkDocumentClosed(_documentIdMap[item].DocumentId);
-              _documentIdMap.Remove(item);
+              lock (_documentIdMap) _documentIdMap.Remove(item);
               s_Logger.Info("Closed document " + item.FullName);
             }
           }

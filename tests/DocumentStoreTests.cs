@@ -121,7 +121,7 @@ namespace Tests
         public void StarRenameAndContentsRoundTrip()
         {
             var store = NewStore();
-            var id = store.CreateDocument("SQLQuery1.sql", "/tmp/SQLQuery1.sql", false, "select 1");
+            var id = store.CreateDocument("SQLQuery1.sql", "/tmp/SQLQuery1.sql", false, null);
             store.SaveDocumentVersion(id, SaveReason.QueryExecuted, "select 2", "<x/>");
             store.SaveDocumentVersion(id, SaveReason.TabLostFocus, "select 3", null);
             store.RenameDocument(id, "report.sql", "/q/report.sql");

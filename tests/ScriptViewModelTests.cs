@@ -43,6 +43,7 @@ namespace Tests
         {
             Assert.Equal("select 1", Row("select 1", null).ScriptText);
             Assert.Equal("-- (empty)", Row("", null).ScriptText);
+            Assert.Equal("-- (empty)", Row(null, null).ScriptText);
             Assert.Equal("-- (tab is larger than the current limit of 512KB)", Row(DocumentSnapshot.LargeDocumentContents, null, 512 * 1024).ScriptText);
             Assert.Equal("-- (tab is larger than the current limit of 1MB)", Row(DocumentSnapshot.LargeDocumentContents, null, 1536 * 1024).ScriptText);
         }
@@ -70,8 +71,9 @@ namespace Tests
             // Reopened from the history and closed again: the time shown is the new close, not the stored one.
             var reopened = Row("select 1", null, closedLongAgo: true);
             reopened.IsOpen = true;
+            var before = DateTime.Now;
             reopened.IsOpen = false;
-            Assert.StartsWith("Last closed: " + DateTime.Today.ToShortDateString(), reopened.LastClosed);
+            Assert.Contains(reopened.LastClosed, new[] { before, DateTime.Now }.Select(time => "Last closed: " + time.ToShortTimeString()));
         }
 
         [Theory]

@@ -89,6 +89,28 @@ namespace Tests
         }
 
         [Fact]
+        public void RenamingASavedTabMovesItsFileUnlessTheNewNameIsTaken()
+        {
+            using (var rig = new Rig())
+            {
+                var folder = Path.GetTempPath();
+                var file = Path.Combine(folder, Path.GetRandomFileName() + ".sql");
+                var renamed = Path.Combine(folder, Path.GetRandomFileName() + ".sql");
+                rig.Host.OpenQueryTab("select 1");
+                rig.Host.SaveAs(file);
+                var snapshot = rig.Store.FindDocuments().Single();
+
+                File.WriteAllText(renamed, "");
+                Assert.ThrowsAny<IOException>(() => rig.Watcher.RenameDocument(snapshot, Path.GetFileName(renamed)));
+                Assert.Equal((file, file), (snapshot.Path, rig.Store.FindDocuments().Single().Path));
+
+                File.Delete(renamed);
+                rig.Watcher.RenameDocument(snapshot, Path.GetFileName(renamed));
+                Assert.Equal((renamed, Path.GetFileName(renamed), true, false), (rig.Store.FindDocuments().Single().Path, snapshot.Name, File.Exists(renamed), File.Exists(file)));
+            }
+        }
+
+        [Fact]
         public void TabsReconnectToKnownServersAndSkipWhatCannotConnect()
         {
             using (var rig = new Rig(configure: options => options.MaximumNumberOfConnectionsToRestorePerTab = 2))

@@ -156,6 +156,7 @@ namespace ZalriLio.SQLQueryKeeper.UI.ViewModels
             document.ToggleStarredState();
             viewModel.Starred = document.Starred;
             _tabWatcher.WriteStarredState(document);
+            DocumentCollectionView.Refresh();
         }
 
         public CollectionView DocumentCollectionView
@@ -314,10 +315,11 @@ namespace ZalriLio.SQLQueryKeeper.UI.ViewModels
             get => _selectedTabHistoryFilterType;
             set
             {
-                // The change is raised under SelectedFilterTypeIndex, so listeners of the index
-                // see filter changes made through either property; the filter is then reapplied
-                // and the first visible row is selected.
+                // The change is raised under SelectedFilterTypeIndex too, so listeners of the index
+                // see filter changes made through either property, and the empty-list text follows;
+                // the filter is then reapplied and the first visible row is selected.
                 SetField(ref _selectedTabHistoryFilterType, value, "SelectedFilterTypeIndex");
+                RaisePropertiesChanged("SelectedFilterType", "NoTabsText");
                 ApplyOpenFilter();
                 DocumentCollectionView.MoveCurrentToFirst();
             }

@@ -125,7 +125,7 @@ namespace ZalriLio.SQLQueryKeeper.UI.ViewModels
                     return "Currently open";
 
                 // A tab closed today shows only the time; older ones also show the date.
-                if (_documentSnapshot.LastClosed.Date == DateTime.Today)
+                if (_lastClosed.Date == DateTime.Today)
                     return string.Format("Last closed: {0}", _lastClosed.ToShortTimeString());
 
                 return string.Format("Last closed: {0} {1}", _lastClosed.ToShortDateString(), _lastClosed.ToShortTimeString());

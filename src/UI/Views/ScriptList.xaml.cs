@@ -83,9 +83,11 @@ public partial class ScriptList
 
         public bool IsPointInside(Point point)
         {
-            var path = new System.Drawing.Drawing2D.GraphicsPath();
-            path.AddPolygon(new[] { new System.Drawing.PointF((float)Point1.X, (float)Point1.Y), new System.Drawing.PointF((float)Point2.X, (float)Point2.Y), new System.Drawing.PointF((float)Point3.X, (float)Point3.Y) });
-            return path.IsVisible((float)point.X, (float)point.Y);
+            using (var path = new System.Drawing.Drawing2D.GraphicsPath())
+            {
+                path.AddPolygon(new[] { new System.Drawing.PointF((float)Point1.X, (float)Point1.Y), new System.Drawing.PointF((float)Point2.X, (float)Point2.Y), new System.Drawing.PointF((float)Point3.X, (float)Point3.Y) });
+                return path.IsVisible((float)point.X, (float)point.Y);
+            }
         }
     }
 }
