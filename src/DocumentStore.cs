@@ -81,7 +81,7 @@ namespace ZalriLio.SQLQueryKeeper
 
     public class DocumentStore : IDocumentStore, IDocumentContentsRetriever
     {
-        private const string c_SConnectionStringTemplate = "Data Source={0};Version=3;New=False;Compress=True;";
+        private const string c_ConnectionStringTemplate = "Data Source={0};Version=3;New=False;Compress=True;";
         private readonly IInstanceManager _instanceManager;
         private readonly string _instanceId;
         private readonly SQLiteConnectionWrapper _databaseConnection;
@@ -91,8 +91,8 @@ namespace ZalriLio.SQLQueryKeeper
         {
             _instanceManager = instanceManager;
             _instanceId = instanceId;
-            var constring = string.Format(c_SConnectionStringTemplate, databasePath);
-            _databaseConnection = new SQLiteConnectionWrapper(constring);
+            var connectionString = string.Format(c_ConnectionStringTemplate, databasePath);
+            _databaseConnection = new SQLiteConnectionWrapper(connectionString);
             _databaseConnection.DefaultTimeout = 60;
             _databaseConnection.Open();
             var mutex = new MutexWrapper("ZalriLio.SQLQueryKeeper.DocumentStore.Mutex");
