@@ -2,12 +2,13 @@ using System.Collections.Generic;
 using EnvDTE;
 using Microsoft.Win32;
 using ZalriLio.SqlPrompt.Metadata.Options;
+using ZalriLio.SQLQueryKeeper.Interfaces;
 
 namespace ZalriLio.SQLQueryKeeper
 {
   public sealed partial class TabWatcher
   {
-    public TabWatcher(ServiceSource serviceSource, ZalriLio.SQLQueryKeeper.Interfaces.IDocumentStore store, ITabMagicOptions options,
+    public TabWatcher(ServiceSource serviceSource, IDocumentStore store, ITabMagicOptions options,
       IVsTextViewUtils textViewUtils, IConnectionInfoRetriever connectionInfoRetriever, DTE dte, bool onlyHelpWithOpeningTabs,
       IConnectionInfoUtils uiConnectionInfoUtils, ITabConnectionHelper tabConnectionHelper)
     {

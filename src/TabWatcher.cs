@@ -14,6 +14,7 @@ using ZalriLio.SqlPrompt.Core.Logging;
 using ZalriLio.SqlPrompt.Metadata.Options;
 using ZalriLio.SqlPrompt.Metadata.TabHistory;
 using ZalriLio.SQLPrompt.UsageReporting.ErrorReporting;
+using ZalriLio.SQLQueryKeeper.Interfaces;
 
 namespace ZalriLio.SQLQueryKeeper
 {
@@ -21,7 +22,7 @@ namespace ZalriLio.SQLQueryKeeper
   {
     private readonly ServiceSource _serviceSource;
 
-    private readonly ZalriLio.SQLQueryKeeper.Interfaces.IDocumentStore _store;
+    private readonly IDocumentStore _store;
 
     private readonly ITabMagicOptions _options;
 
@@ -37,7 +38,7 @@ namespace ZalriLio.SQLQueryKeeper
 
     private readonly ITabConnectionHelper _tabConnectionHelper;
 
-    private readonly Dictionary<Document, TabWatcher.OpenDocument> _documentIdMap;
+    private readonly Dictionary<Document, OpenDocument> _documentIdMap;
 
     private readonly DocumentEvents _documentEvent;
 
@@ -77,7 +78,7 @@ namespace ZalriLio.SQLQueryKeeper
       {
         try
         {
-          if (powerModeChangedEventArgs.Mode == Microsoft.Win32.PowerModes.Resume)
+          if (powerModeChangedEventArgs.Mode == PowerModes.Resume)
           {
             s_Logger.Info("Attempting to reconnect after power resume");
             long[] documentIds;
@@ -103,49 +104,45 @@ namespace ZalriLio.SQLQueryKeeper
       {
         return;
       }
-      List<ConnectionAttemptInfo> list = new List<ConnectionAttemptInfo>();
+      List<ConnectionAttemptInfo> connectionAttempts = new List<ConnectionAttemptInfo>();
       try
       {
-        Dictionary<long, Document> documentIdMap;
-        lock (_documentIdMap) documentIdMap = _documentIdMap.ToDictionary((KeyValuePair<Document, TabWatcher.OpenDocument> x) => x.Value.DocumentId, (KeyValuePair<Document, TabWatcher.OpenDocument> x) => x.Key);
+        Dictionary<long, Document> documentsById;
+        lock (_documentIdMap) documentsById = _documentIdMap.ToDictionary(x => x.Value.DocumentId, x => x.Key);
         Stopwatch stopwatch = new Stopwatch();
-        long[] array = documentIds;
-        foreach (long num in array)
+        foreach (long documentId in documentIds)
         {
           try
           {
             bool isSuccess;
-            string text;
+            string message;
             stopwatch.Restart();
-            if (!documentIdMap.TryGetValue(num, out var value))
+            if (!documentsById.TryGetValue(documentId, out var document))
             {
               isSuccess = false;
-              text = "Document not found for id";
+              message = "Document not found for id";
             }
             else
             {
-              (bool, string) tuple = _tabConnectionHelper.TryReconnectTab(num, value, maxConnections);
-              isSuccess = tuple.Item1;
-              text = tuple.Item2;
+              (isSuccess, message) = _tabConnectionHelper.TryReconnectTab(documentId, document, maxConnections);
             }
             if (!isSuccess)
             {
-              s_Logger.Debug("Tab not reconnected for reason: " + text);
+              s_Logger.Debug("Tab not reconnected for reason: " + message);
             }
-            TimeSpan elapsed = stopwatch.Elapsed;
-            list.Add(new ConnectionAttemptInfo
+            connectionAttempts.Add(new ConnectionAttemptInfo
             {
               IsSuccess = isSuccess,
-              TimeTaken = elapsed,
-              Message = text
+              TimeTaken = stopwatch.Elapsed,
+              Message = message
             });
             OnTabReconnected();
           }
           catch (Exception ex)
           {
-            string caption = $"Failed to reconnect document (Id = {num})";
+            string caption = $"Failed to reconnect document (Id = {documentId})";
             ErrorReporter.SendErrorWithoutRateLimit(caption, ex);
-            s_Logger.InfoFormat(caption, Array.Empty<object>());
+            s_Logger.Info(caption);
           }
         }
       }
@@ -158,7 +155,7 @@ namespace ZalriLio.SQLQueryKeeper
       {
         AllTabsRestoredEventArgs eventArgs = new AllTabsRestoredEventArgs
         {
-          ConnectionAttempts = list
+          ConnectionAttempts = connectionAttempts
         };
         OnAllTabsRestored(eventArgs);
       }
@@ -201,7 +198,7 @@ namespace ZalriLio.SQLQueryKeeper
         s_Logger.Info("Editor about to close");
         if (_options.OpenTabsOnStartup)
         {
-          foreach (KeyValuePair<Document, TabWatcher.OpenDocument> item in _documentIdMap)
+          foreach (KeyValuePair<Document, OpenDocument> item in _documentIdMap)
           {
             if (!IsUserChosenPath(item.Key) && !item.Value.HasProjectOwner && !item.Value.IsDocumentTooLarge)
             {
@@ -240,7 +237,7 @@ namespace ZalriLio.SQLQueryKeeper
     {
       try
       {
-        KeyValuePair<Document, TabWatcher.OpenDocument> pair = FindPairForSnapshot(snapshot);
+        KeyValuePair<Document, OpenDocument> pair = FindPairForSnapshot(snapshot);
         if (pair.Key != null)
         {
           DocumentClosing(pair.Key);
@@ -253,9 +250,9 @@ namespace ZalriLio.SQLQueryKeeper
         s_Logger.Error("Error while trying to close document", exception);
       }
     }
-    private KeyValuePair<Document, TabWatcher.OpenDocument> FindPairForSnapshot(DocumentSnapshot snapshot)
+    private KeyValuePair<Document, OpenDocument> FindPairForSnapshot(DocumentSnapshot snapshot)
     {
-      return _documentIdMap.FirstOrDefault((KeyValuePair<Document, TabWatcher.OpenDocument> x) => x.Value.DocumentId == snapshot.DocumentId);
+      return _documentIdMap.FirstOrDefault(x => x.Value.DocumentId == snapshot.DocumentId);
     }
     public void RenameDocument(DocumentSnapshot snapshot, string newName)
     {
@@ -270,9 +267,9 @@ namespace ZalriLio.SQLQueryKeeper
         }
         catch (Exception exception)
         {
-          string text = "Failed to rename '" + snapshot.Path + "' to '" + path + "'";
-          ErrorReporter.SendErrorWithoutRateLimit(text, exception);
-          s_Logger.Error(text, exception);
+          string message = "Failed to rename '" + snapshot.Path + "' to '" + path + "'";
+          ErrorReporter.SendErrorWithoutRateLimit(message, exception);
+          s_Logger.Error(message, exception);
           throw;
         }
       }
@@ -283,7 +280,7 @@ namespace ZalriLio.SQLQueryKeeper
       }
       catch (Exception)
       {
-        s_Logger.Error(string.Format("Failed to save rename to database...", Array.Empty<object>()));
+        s_Logger.Error("Failed to save rename to database...");
         if (isFile)
         {
           s_Logger.Warn("Reverting rename of '" + snapshot.Path + "' to '" + newName);
@@ -312,9 +309,9 @@ namespace ZalriLio.SQLQueryKeeper
       ErrorReporting.DoWithErrorReporting(delegate
       {
         _activeWindow = gotFocus;
-        string arg = lostFocus != null ? lostFocus.Caption : "<nothing>";
-        string arg2 = gotFocus != null ? gotFocus.Caption : "<nothing>";
-        s_Logger.DebugFormat("Activation changed from {0} to {1}", arg, arg2);
+        string lostFocusCaption = lostFocus != null ? lostFocus.Caption : "<nothing>";
+        string gotFocusCaption = gotFocus != null ? gotFocus.Caption : "<nothing>";
+        s_Logger.DebugFormat("Activation changed from {0} to {1}", lostFocusCaption, gotFocusCaption);
         if (lostFocus != null)
         {
           s_Logger.Debug("Document losing focus");
@@ -340,7 +337,7 @@ namespace ZalriLio.SQLQueryKeeper
         if (IsSupportedDocument(document))
         {
           s_Logger.Info("Document opened");
-          Microsoft.VisualStudio.TextManager.Interop.IVsTextView textView = _textViewUtils.GetIVsTextView(document.FullName);
+          IVsTextView textView = _textViewUtils.GetIVsTextView(document.FullName);
           bool hasProjectOwner = HasProjectOwner(document);
           if (textView == null)
           {
@@ -354,12 +351,12 @@ namespace ZalriLio.SQLQueryKeeper
               {
                 TextDocument parent = ((TextSelection)document.Selection).Parent;
                 EditPoint editPoint = parent.CreateEditPoint(parent.StartPoint);
-                string text = (_textViewUtils.IsDocumentTooLarge(textView) ? string.Empty : editPoint.GetText(parent.EndPoint));
+                string currentText = _textViewUtils.IsDocumentTooLarge(textView) ? string.Empty : editPoint.GetText(parent.EndPoint);
                 string contents = _documentToBeOpened.GetContents();
-                if (text != contents)
+                if (currentText != contents)
                 {
                   editPoint.ReplaceText(parent.EndPoint, contents, 0);
-                  if (string.IsNullOrEmpty(text))
+                  if (string.IsNullOrEmpty(currentText))
                   {
                     document.Saved = true;
                     try
@@ -373,8 +370,8 @@ namespace ZalriLio.SQLQueryKeeper
                   }
                 }
                 _store.MarkDocumentOpen(_documentToBeOpened.DocumentId);
-                OpenDocument value = new OpenDocument(_textViewUtils, _connectionInfoRetriever, _documentToBeOpened.DocumentId, textView, hasProjectOwner);
-                lock (_documentIdMap) _documentIdMap.Add(document, value);
+                OpenDocument openDocument = new OpenDocument(_textViewUtils, _connectionInfoRetriever, _documentToBeOpened.DocumentId, textView, hasProjectOwner);
+                lock (_documentIdMap) _documentIdMap.Add(document, openDocument);
               }
               finally
               {
@@ -391,30 +388,30 @@ namespace ZalriLio.SQLQueryKeeper
               {
                 bool isUserChosenPath = IsUserChosenPath(document);
                 string name = GetName(document);
-                string text2 = (_textViewUtils.IsDocumentTooLarge(textView) ? string.Empty : _textViewUtils.GetDocumentText(textView));
-                documentId = _store.CreateDocument(name, document.FullName, isUserChosenPath, text2);
+                string initialContent = _textViewUtils.IsDocumentTooLarge(textView) ? string.Empty : _textViewUtils.GetDocumentText(textView);
+                documentId = _store.CreateDocument(name, document.FullName, isUserChosenPath, initialContent);
               }
-              OpenDocument value2 = new OpenDocument(_textViewUtils, _connectionInfoRetriever, documentId, textView, hasProjectOwner);
-              lock (_documentIdMap) _documentIdMap.Add(document, value2);
+              OpenDocument openDocument = new OpenDocument(_textViewUtils, _connectionInfoRetriever, documentId, textView, hasProjectOwner);
+              lock (_documentIdMap) _documentIdMap.Add(document, openDocument);
             }
           }
         }
       });
     }
-    private static void ClearUndoBuffer(Microsoft.VisualStudio.TextManager.Interop.IVsTextView textView)
+    private static void ClearUndoBuffer(IVsTextView textView)
     {
-      textView.GetBuffer(out var ppTextLines);
-      ppTextLines.GetUndoManager(out var ppUndoManager);
-      ppUndoManager.Enable(0);
-      ppUndoManager.Enable(1);
+      textView.GetBuffer(out var textLines);
+      textLines.GetUndoManager(out var undoManager);
+      undoManager.Enable(0);
+      undoManager.Enable(1);
     }
     private bool HasProjectOwner(Document document)
     {
       if (_serviceSource != null)
       {
-        _serviceSource.GetExternalFilesProject(out var ppProject);
+        _serviceSource.GetExternalFilesProject(out var externalFilesProject);
         IVsUIHierarchy hierarchy = _textViewUtils.GetHierarchy(document.FullName);
-        return hierarchy != null && hierarchy != ppProject;
+        return hierarchy != null && hierarchy != externalFilesProject;
       }
       return false;
     }
@@ -563,7 +560,7 @@ namespace ZalriLio.SQLQueryKeeper
       }
       try
       {
-        if (_documentIdMap.Keys.Any((Document openDocInfo) => openDocInfo.FullName == document.Path))
+        if (_documentIdMap.Keys.Any(openDocInfo => openDocInfo.FullName == document.Path))
         {
           s_Logger.InfoFormat("Skipping document because it is already open: {0}", document.Path);
           return;
@@ -577,7 +574,7 @@ namespace ZalriLio.SQLQueryKeeper
     }
     public Document GetDocument(long documentId)
     {
-      foreach (KeyValuePair<Document, TabWatcher.OpenDocument> item in _documentIdMap)
+      foreach (KeyValuePair<Document, OpenDocument> item in _documentIdMap)
       {
         if (item.Value.DocumentId == documentId)
         {
@@ -588,11 +585,11 @@ namespace ZalriLio.SQLQueryKeeper
     }
     private void OnTabReconnected()
     {
-      this.TabReconnected?.Invoke();
+      TabReconnected?.Invoke();
     }
     private void OnAllTabsRestored(AllTabsRestoredEventArgs eventArgs)
     {
-      this.AllTabsRestored?.Invoke(this, eventArgs);
+      AllTabsRestored?.Invoke(this, eventArgs);
     }
 
     private sealed class OpenDocument
@@ -601,9 +598,9 @@ namespace ZalriLio.SQLQueryKeeper
 
       private readonly IConnectionInfoRetriever _connectionInfoRetriever;
 
-      private readonly Microsoft.VisualStudio.TextManager.Interop.IVsTextView _textView;
+      private readonly IVsTextView _textView;
 
-      public OpenDocument(IVsTextViewUtils textViewUtils, IConnectionInfoRetriever connectionInfoRetriever, long documentId, Microsoft.VisualStudio.TextManager.Interop.IVsTextView textView, bool hasProjectOwner)
+      public OpenDocument(IVsTextViewUtils textViewUtils, IConnectionInfoRetriever connectionInfoRetriever, long documentId, IVsTextView textView, bool hasProjectOwner)
       {
         _textViewUtils = textViewUtils;
         _connectionInfoRetriever = connectionInfoRetriever;
@@ -651,7 +648,7 @@ namespace ZalriLio.SQLQueryKeeper
         {
           return _textViewUtils.GetDocumentText(_textView);
         }
-        return "-- DocumentTooLarge";
+        return DocumentSnapshot.LargeDocumentContents;
       }
     }
   }
