@@ -93,7 +93,7 @@ namespace ZalriLio.SQLQueryKeeper
         public void OnBeginShutdown()
         {
             s_Logger.Info("OnBeginShutdown");
-            ((IDisposable)_commandHandler).Dispose();
+            _commandHandler.Dispose();
         }
 
         public void Exec(string cmdName, vsCommandExecOption executeOption, ref object variantIn, ref object variantOut, ref bool handled)

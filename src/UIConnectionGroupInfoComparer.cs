@@ -15,19 +15,19 @@ namespace ZalriLio.SQLQueryKeeper
       {
         return false;
       }
-      IEnumerable<string> first = groupA.Select((ZalrilioUIConnectionInfo connectionInfo) => connectionInfo.ServerName);
-      IEnumerable<string> second = groupB.Select((ZalrilioUIConnectionInfo connectionInfo) => connectionInfo.ServerName);
+      IEnumerable<string> first = groupA.Select(connectionInfo => connectionInfo.ServerName);
+      IEnumerable<string> second = groupB.Select(connectionInfo => connectionInfo.ServerName);
       return new HashSet<string>(first).SetEquals(second);
     }
 
     public int GetHashCode(ZalrilioUIConnectionGroupInfo connectionGroupInfo)
     {
-      int num = 17;
+      int hash = 17;
       foreach (ZalrilioUIConnectionInfo item in connectionGroupInfo)
       {
-        num *= 19 + item.ServerName.GetHashCode();
+        hash *= 19 + item.ServerName.GetHashCode();
       }
-      return num;
+      return hash;
     }
   }
 }

@@ -33,8 +33,8 @@ namespace ZalriLio.SQLQueryKeeper
       {
         return null;
       }
-      bool flag = zalrilioUIConnectionGroupInfo.Any((ZalrilioUIConnectionInfo connectionInfo) => !connectionInfo.HasAdvancedOptions());
-      if (!flag)
+      bool anyWithoutAdvancedOptions = zalrilioUIConnectionGroupInfo.Any(connectionInfo => !connectionInfo.HasAdvancedOptions());
+      if (!anyWithoutAdvancedOptions)
       {
         return zalrilioUIConnectionGroupInfo;
       }
@@ -133,8 +133,8 @@ namespace ZalriLio.SQLQueryKeeper
       };
       foreach (var (name, value) in connectionInfo.AdvancedOptions)
       {
-        string name2 = name.Replace(' ', '_');
-        zalrilioUIConnectionInfo.AddAdvancedOption(name2, value);
+        string sanitisedName = name.Replace(' ', '_');
+        zalrilioUIConnectionInfo.AddAdvancedOption(sanitisedName, value);
       }
       return zalrilioUIConnectionInfo;
     }
