@@ -146,7 +146,7 @@ namespace ZalriLio.SQLQueryKeeper.UI.ViewModels
             var featureUsageEvent =
                 FeatureUsageEventTypeFactory.TabHistoryStarredStateToggled(new Dictionary<string, object>
                 {
-                    {"Starring", (bool) !document.Starred},
+                    {"Starring", !document.Starred},
                 });
 
             _usageReporter.ReportFeatureUsage(featureUsageEvent);
@@ -192,7 +192,7 @@ namespace ZalriLio.SQLQueryKeeper.UI.ViewModels
             {
                 OpenDocument(document);
                 var featureUsageEvent = FeatureUsageEventTypeFactory.TabHistoryClosedTabRestored(new Dictionary<string, object> {
-                    {"Starred", (bool) viewModel.Starred},
+                    {"Starred", viewModel.Starred},
                 });
                 _usageReporter.ReportFeatureUsage(featureUsageEvent);
             }
@@ -290,23 +290,23 @@ namespace ZalriLio.SQLQueryKeeper.UI.ViewModels
             }
             set
             {
-                TabHistoryFilterType selectedIndex;
+                TabHistoryFilterType selectedFilterType;
                 switch (value)
                 {
                     case 1:
-                        selectedIndex = TabHistoryFilterType.Open;
+                        selectedFilterType = TabHistoryFilterType.Open;
                         break;
                     case 2:
-                        selectedIndex = TabHistoryFilterType.Closed;
+                        selectedFilterType = TabHistoryFilterType.Closed;
                         break;
                     case 3:
-                        selectedIndex = TabHistoryFilterType.Starred;
+                        selectedFilterType = TabHistoryFilterType.Starred;
                         break;
                     default:
-                        selectedIndex = TabHistoryFilterType.All;
+                        selectedFilterType = TabHistoryFilterType.All;
                         break;
                 }
-                SelectedFilterType = selectedIndex;
+                SelectedFilterType = selectedFilterType;
             }
         }
 

@@ -100,7 +100,7 @@ namespace ZalriLio.SQLQueryKeeper.UI.ViewModels
 
                 // This marker text stands for contents over the size limit and is replaced by a
                 // message that names the limit.
-                if (text == "-- DocumentTooLarge")
+                if (text == DocumentSnapshot.LargeDocumentContents)
                 {
                     int maxContentsSize = _options.MaximumQuerySize;
                     string sizeText;
@@ -225,7 +225,7 @@ namespace ZalriLio.SQLQueryKeeper.UI.ViewModels
                 // element; any element that is absent yields null.
                 if (xdoc.Descendants(groupElementName).Any())
                 {
-                    ServerDisplayName = (string)xdoc.Descendants("UIConnectionGroupInfo").FirstOrDefault().Attribute("Name");
+                    ServerDisplayName = (string)xdoc.Descendants(groupElementName).FirstOrDefault().Attribute("Name");
                 }
                 else
                 {
