@@ -186,7 +186,7 @@ namespace ZalriLio.SQLQueryKeeper
           break;
         }
       }
-      while (xmlReader.Read() && (xmlReader.NodeType != XmlNodeType.Element || !(xmlReader.LocalName == "AdvancedOptions")))
+      while (xmlReader.Read() && (xmlReader.NodeType != XmlNodeType.Element || xmlReader.LocalName != "AdvancedOptions"))
       {
       }
       if (!xmlReader.IsEmptyElement)
